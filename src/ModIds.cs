@@ -3,6 +3,7 @@ using Mafi.Core.Buildings.Cargo;
 using Mafi.Core.Entities.Dynamic;
 using Mafi.Core.Entities.Static;
 using Mafi.Core.Factory.Machines;
+using Mafi.Core.Factory.Recipes;
 using Mafi.Core.Products;
 using Mafi.Core.Prototypes;
 using Mafi.Core.Research;
@@ -166,6 +167,17 @@ namespace IndustrialExpansion
             /// unchanged.
             /// </summary>
             public static readonly ProductProto.ID CargoShipsQueue = new ProductProto.ID("Product_Virtual_CargoShip");
+        }
+
+        /// <summary>
+        /// Recipes
+        /// </summary>
+        public static class Recipes
+        {
+            /// <summary>
+            /// Renaming this field changes its id string.
+            /// </summary>
+            public static readonly RecipeProto.ID CargoShipRecipe = new RecipeProto.ID(nameof(CargoShipRecipe));
         }
 
         // Research Node Ids

@@ -55,9 +55,7 @@ namespace IndustrialExpansion.Data
                 "Assets/Logistics/Balancers/Prefabs/Large_UShapeBalancer.prefab", Option<string>.Some("Assets/Logistics/Balancers/Icons/Large_UShapeBalancer.png"), Ids.ToolbarCategories.Transports_Loose);
             RegisterBalancer(registrator, ModIds.Balancers.MediumUShapeBalancer, "Medium U-shape Balancer", uShapePortShape, ModCosts.MediumUShapeBalancer, mediumbalancerlayout,
                 "Assets/Logistics/Balancers/Prefabs/Medium_UShapeBalancer.prefab", Option<string>.Some("Assets/Logistics/Balancers/Icons/Medium_UShapeBalancer.png"), Ids.ToolbarCategories.Transports_Loose);
-            // The display name is passed through exactly as written, and this string becomes the
-            // shown name.
-            RegisterBalancer(registrator, ModIds.Balancers.LongUShapeBalancer, "Longe U-shape Balancer", uShapePortShape, ModCosts.LongUShapeBalancer, longbalancerlayout,
+            RegisterBalancer(registrator, ModIds.Balancers.LongUShapeBalancer, "Long U-shape Balancer", uShapePortShape, ModCosts.LongUShapeBalancer, longbalancerlayout,
                 "Assets/Logistics/Balancers/Prefabs/Long_UShapeBalancer.prefab", Option<string>.Some("Assets/Logistics/Balancers/Icons/Long_UShapeBalancer.png"), Ids.ToolbarCategories.Transports_Loose);
 
             var pipePortShape = registrator.PrototypesDb.GetOrThrow<IoPortShapeProto>(Ids.IoPortShapes.Pipe);
@@ -85,7 +83,7 @@ namespace IndustrialExpansion.Data
                 "Flat Conveyor IV",
                 "unit product conveyor belt");
             var translationDescriptionStr = Loc.Str(ModIds.Transports.FlatConveyorT4.Value + "__desc",
-                "Transpots unit or packaged products. Can carry multiple product types at the same time.",
+                "Transports unit or packaged products. Can carry multiple product types at the same time.",
                 "description of flat conveyor belt");
 
             // Most physical and placement properties are copied from tier 3, so the new tier
@@ -277,7 +275,7 @@ namespace IndustrialExpansion.Data
             Log.Info("[IndustrialExpansion] LogisticsData: "+id.Value);
         }
 
-        private static string[] SetPortChar(char PortChar, string[] rows)
+        internal static string[] SetPortChar(char PortChar, string[] rows)
         {
             // Writing into a new array leaves the shared static layout templates unchanged for
             // later calls.

@@ -1,6 +1,5 @@
 using HarmonyLib;
 using Mafi;
-using Mafi.Core.Factory.Belts;
 using Mafi.Core.Factory.Lifts;
 using Mafi.Core.Ports.Io;
 using Mafi.Core.Entities;

@@ -7,7 +7,6 @@ using Mafi.Core.Mods;
 using Mafi.Core.Prototypes;
 using Mafi.Core.Research;
 using Mafi.Core.Terrain;
-using Mafi.Core.Terrain.Materials;
 using Mafi.Core.World.Contracts;
 
 namespace IndustrialExpansion.Research {

@@ -16,17 +16,11 @@ using Mafi.Core.Prototypes;
 using Mafi.Core.Products;
 using Mafi.Core.Simulation;
 using Mafi.Core.Vehicles;
-using Mafi.Core.Entities.Interfaces;
-using Mafi.Core.Entities.Interfaces.Area;
-using Mafi.Core.Entities.Interfaces.Upoints;
 using Mafi.Serialization;
 using System;
 using System.Collections.Generic;
 using Mafi.Core.Game;
-using Mafi.Core.Products.Conveyable;
-using Mafi.Core.World.Entities;
 using Object = System.Object;
-using Mafi.Core.GameLoop;
 
 namespace IndustrialExpansion.Helper.CargoShipDryDock {
     /// <summary>

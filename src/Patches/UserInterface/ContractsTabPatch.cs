@@ -8,22 +8,12 @@ using Mafi.Core.Products;
 using Mafi.Unity.Ui.Trading;
 using Mafi.Unity.Ui.MessagesWindow;
 using Mafi.Unity.Ui.World.WorldMapWindow;
-using Mafi.Unity.Ui.Factory.TopPanel;
 using Mafi.Core.Economy;
 using Mafi.Unity.UiToolkit.Library;
-using Mafi.Unity.Ui.Toolbox;
-using Mafi.Unity.Ui.Utils.Icons;
-using Mafi.Unity.Ui.UiCommon.Windows;
-using Mafi.Unity.UiToolkit.Component;
-using Mafi.Unity.UiToolkit.Widget;
-using Mafi.Base.Ui;
 using Mafi.Collections;
-using Mafi.Unity.Ui.Library;
 using Mafi.Unity.Ui;
-using Mafi.Unity.Ui.Statistics;
 using Mafi.Base;
 using Mafi.Unity.UiToolkit;
-using Mafi.Unity.Ui.Trading.Overview;
 
 namespace IndustrialExpansion.Patches.UserInterface {
     [HarmonyPatch(typeof(Mafi.Unity.Ui.Trading.ContractsTab), MethodType.Constructor,
