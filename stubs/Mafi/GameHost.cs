@@ -117,8 +117,8 @@ namespace Mafi.Core.Game
             {
                 db.Add(new ProductProto(id, Proto.CreateStr(id, id.Value), type));
             }
-            addConveyorT3(Ids.Transports.FlatConveyorT3, Ids.IoPortShapes.FlatConveyor, 4.Quantity(), 0.8);
-            addConveyorT3(Ids.Transports.LooseMaterialConveyorT3, Ids.IoPortShapes.LooseMaterialConveyor, 2.Quantity(), 0.9);
+            addConveyorT3(Ids.Transports.FlatConveyorT3, Ids.IoPortShapes.FlatConveyor, Ids.ToolbarCategories.Transports_Flat, 4.Quantity(), 0.8);
+            addConveyorT3(Ids.Transports.LooseMaterialConveyorT3, Ids.IoPortShapes.LooseMaterialConveyor, Ids.ToolbarCategories.Transports_Loose, 2.Quantity(), 0.9);
 
             EntityLayout wallLayout = Registrator.LayoutParser.ParseLayoutOrThrow(new EntityLayoutParams(), "|1|");
             foreach (StaticEntityProto.ID id in new[] { Ids.Buildings.RetainingWallStraight1, Ids.Buildings.RetainingWallStraight4 })
@@ -140,11 +140,11 @@ namespace Mafi.Core.Game
                 new LayoutEntityProto.Gfx("Assets/Base/CargoDepotT4.prefab")));
         }
 
-        private void addConveyorT3(StaticEntityProto.ID id, Proto.ID portShape, Quantity capacity, double spacing)
+        private void addConveyorT3(StaticEntityProto.ID id, Proto.ID portShape, Proto.ID category, Quantity capacity, double spacing)
         {
             var gfx = new TransportProto.Gfx("lods", true, $"Assets/Base/{id}.mat", 1.5f, true, "Assets/Base/Build.prefab", "Assets/Base/Flow.prefab",
                 "Assets/Base/Connector.prefab", "Assets/Base/Pillar.prefab", 0.25f, new TransportProto.Gfx.TransportInstancedRenderingData(), 0.4f, 1f,
-                true, Option<string>.Some($"Assets/Base/{id}.png"), true, 2, Registrator.GetCategoriesProtos(new[] { Ids.ToolbarCategories.Transports_Flat }));
+                true, Option<string>.Some($"Assets/Base/{id}.png"), true, 2, Registrator.GetCategoriesProtos(new[] { category }));
             ProtosDb.Add(new TransportProto(id, Proto.CreateStr(id, id.Value), 0.25.Tiles(), capacity, spacing.Tiles(), RelTile1f.FromTilesPerSecond(2),
                 0.5.Tiles(), true, true, Option<Proto>.None, 4, ProtosDb.GetOrThrow<IoPortShapeProto>(portShape), Costs.Transports.ConveyorT3ElectricityPer100,
                 30.Percent(), true, true, EntityCosts.None, 2.Ticks(), gfx));
