@@ -436,7 +436,7 @@ namespace Mafi.Core.Factory.Sorters
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void recomputeBufferSizeAndDelay()
         {
-            m_delay = MAX_DELAY;
+            m_delay = MEDIUM_DELAY;
             MaxBufferSize = new Quantity(1);
         }
     }
