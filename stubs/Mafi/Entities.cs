@@ -152,7 +152,6 @@ namespace Mafi.Core.Products
 
     public interface IProductBuffer
     {
-        ProductProto Product { get; }
         Quantity Quantity { get; }
         /// <summary>Stores what fits and returns the rest.</summary>
         Quantity StoreAsMuchAs(Quantity quantity);
@@ -218,7 +217,6 @@ namespace Mafi.Core.Products
 
     public interface IVirtualBufferProvider
     {
-        ImmutableArray<ProductProto> ProvidedProducts { get; }
         Option<IProductBuffer> GetBuffer(ProductProto product, Option<IEntity> entity);
     }
 
@@ -252,7 +250,6 @@ namespace Mafi.Core.Factory.Transports
             {
                 CrossSectionLods = crossSectionLods;
                 RenderProducts = renderProducts;
-                MaterialPath = materialPath;
                 TransportUvLength = transportUvLength;
                 RenderTransportedProducts = renderTransportedProducts;
                 SoundOnBuildPrefabPath = soundOnBuildPrefabPath;
@@ -263,14 +260,12 @@ namespace Mafi.Core.Factory.Transports
                 CrossSectionRadius = crossSectionRadius;
                 CrossSectionScale = crossSectionScale;
                 UsePerProductColoring = usePerProductColoring;
-                IconPath = iconPath;
                 MaxRenderedLod = maxRenderedLod;
                 ToolbarCategories = toolbarCategories;
             }
 
             public string CrossSectionLods { get; }
             public bool RenderProducts { get; }
-            public string MaterialPath { get; }
             public float TransportUvLength { get; }
             public bool RenderTransportedProducts { get; }
             public string SoundOnBuildPrefabPath { get; }
@@ -281,7 +276,6 @@ namespace Mafi.Core.Factory.Transports
             public float CrossSectionRadius { get; }
             public float CrossSectionScale { get; }
             public bool UsePerProductColoring { get; }
-            public Option<string> IconPath { get; }
             public int MaxRenderedLod { get; }
             public ImmutableArray<ToolbarEntryData> ToolbarCategories { get; }
         }
@@ -391,7 +385,7 @@ namespace Mafi.Core.Factory.Lifts
         {
             m_animationSpeed = Percent.Hundred;
             m_delay = DELAY_BASE + DELAY_PER_HEIGHT * m_proto.HeightDelta.Value.Abs();
-            MaxBufferSize = new Quantity(m_delay.Ticks);
+            MaxBufferSize = new Quantity(1);
         }
     }
 }
@@ -465,12 +459,10 @@ namespace Mafi.Core.Factory.Recipes
         public RecipeProto(ID id, Str strings, Duration duration, ImmutableArray<ProductQuantity> inputs, ImmutableArray<ProductQuantity> outputs)
             : base(id, strings)
         {
-            Duration = duration;
             Inputs = inputs;
             Outputs = outputs;
         }
 
-        public Duration Duration { get; }
         public ImmutableArray<ProductQuantity> Inputs { get; }
         public ImmutableArray<ProductQuantity> Outputs { get; }
     }
@@ -494,10 +486,8 @@ namespace Mafi.Core.Factory.Machines
             int? unused7, bool unused8, ImmutableArray<AnimationParams> unused9, Gfx graphics, int? unused11, bool unused12, bool unused13,
             Upoints? unused14, System.Collections.Generic.IEnumerable<Tag> unused15) : base(id, strings, layout, costs, graphics)
         {
-            ElectricityConsumed = electricityConsumed;
         }
 
-        public Electricity ElectricityConsumed { get; }
         public ImmutableArray<RecipeProto> Recipes => m_recipes.ToImmutableArray();
         public override Type EntityType => typeof(Machine);
 

@@ -163,7 +163,7 @@ namespace Mafi.Core.Entities.Static.Layout
 {
     public class LayoutEntityProto : StaticEntityProto
     {
-        /// <summary>Graphics: asset paths and build-menu data. Parameters that the stand-in does not use are named by position.</summary>
+        /// <summary>Graphics: asset paths and build-menu data, which nothing draws in the stand-in. Parameters that it does not use are named by position.</summary>
         public class Gfx
         {
             public Gfx(string prefabPath, RelTile3f unused2 = default, Option<string> iconPath = default, ColorRgba unused4 = default,
@@ -171,16 +171,7 @@ namespace Mafi.Core.Entities.Static.Layout
                 bool unused8 = false, bool unused9 = false, object unused10 = null, object unused11 = null,
                 ImmutableArray<string> unused12 = default, object unused13 = null, int unused14 = 0)
             {
-                PrefabPath = prefabPath;
-                IconPath = iconPath;
-                ShowInBuildingsMenu = showInBuildingsMenu;
-                ToolbarCategories = toolbarCategories;
             }
-
-            public string PrefabPath { get; }
-            public Option<string> IconPath { get; }
-            public bool ShowInBuildingsMenu { get; }
-            public ImmutableArray<ToolbarEntryData> ToolbarCategories { get; }
         }
 
         public LayoutEntityProto(ID id, Str strings, EntityLayout layout, EntityCosts costs, Gfx graphics) : base(id, strings, costs)
