@@ -22,8 +22,8 @@ namespace IndustrialExpansion.Data
     internal partial class ShipsData
     {
         /// <summary>
-        /// "#A+" is an input port on the flat conveyor shape; '?' is replaced like in the balancer
-        /// layouts. "|3|" is a machine tile.
+        /// "?A+" is input port A; as in the balancer layouts, '?' becomes the flat conveyor's port
+        /// char before parsing. "|3|" is a machine tile.
         /// </summary>
         private static readonly string[] dryDockLayout =
         {
