@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Mafi.Collections;
 using Mafi.Collections.ImmutableCollections;
 using Mafi.Core.Buildings.Cargo.Ships.Modules;
@@ -225,7 +226,7 @@ namespace Mafi.Core.World.Contracts
         }
 
         /// <summary>Takes a cached estimate, or gives half the modules to import and half to export and caches that.</summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetTradeEstimateForShipSize(ContractProto contract, int modulesCount, out Quantity maxToImport, out Quantity maxToExport)
         {
             if (!m_contractsEstimatesCache.TryGetValue(contract, out Lyst<ContractEstimateData> estimates))
