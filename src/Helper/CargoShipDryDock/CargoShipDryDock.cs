@@ -116,7 +116,7 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
         /// </summary>
         public Option<IProductBuffer> GetBuffer(ProductProto product, Option<IEntity> entity) {
             Option<IProductBuffer> result;
-            if ((Proto)product == (Proto)this.m_cargoShip) {
+            if (product == this.m_cargoShip) {
                 result = this.m_cargoShipBuffer;
             } else {
                 result = Option<IProductBuffer>.None;
@@ -147,7 +147,7 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
           IVehicleBuffersRegistry vehicleBuffersRegistry,
           IEntityMaintenanceProvidersFactory maintenanceProvidersFactory,
           IAnimationStateFactory animationStateFactory) 
-          : base(id, (MachineProto)proto, transform, context, virtualBuffersMap, unlockedProtosDb, vehicleBuffersRegistry, maintenanceProvidersFactory, animationStateFactory) { }
+          : base(id, proto, transform, context, virtualBuffersMap, unlockedProtosDb, vehicleBuffersRegistry, maintenanceProvidersFactory, animationStateFactory) { }
 
         /// <summary>
         /// The class declares no fields of its own, so the delayed actions only run the
@@ -155,19 +155,19 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
         /// </summary>
         public static void Serialize(CargoShipDryDock value, BlobWriter writer) {
             if (writer.TryStartClassSerialization<CargoShipDryDock>(value))  {
-                writer.EnqueueDataSerialization((object) value, CargoShipDryDock.s_serializeDataDelayedAction);
+                writer.EnqueueDataSerialization(value, CargoShipDryDock.s_serializeDataDelayedAction);
             }
         }
 
         public static CargoShipDryDock Deserialize(BlobReader reader) {
             CargoShipDryDock result;
             if (reader.TryStartClassDeserialization<CargoShipDryDock>(out result, null, null, false))
-                reader.EnqueueDataDeserialization((object) result, CargoShipDryDock.s_deserializeDataDelayedAction, null);
+                reader.EnqueueDataDeserialization(result, CargoShipDryDock.s_deserializeDataDelayedAction, null);
             return result;
         }
 
-        private static readonly Action<object, BlobWriter> s_serializeDataDelayedAction = (Action<object, BlobWriter>) ((obj, writer) => ((CargoShipDryDock) obj).SerializeData(writer));
-        private static readonly Action<object, BlobReader> s_deserializeDataDelayedAction = (Action<object, BlobReader>) ((obj, reader) => ((CargoShipDryDock) obj).DeserializeData(reader));
+        private static readonly Action<object, BlobWriter> s_serializeDataDelayedAction = (obj, writer) => ((CargoShipDryDock) obj).SerializeData(writer);
+        private static readonly Action<object, BlobReader> s_deserializeDataDelayedAction = (obj, reader) => ((CargoShipDryDock) obj).DeserializeData(reader);
     }
 
     public class CargoShipDryDockProto : MachineProto {
@@ -189,6 +189,6 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
           EntityCosts costs,
           MachineProto.Gfx graphics,
           IEnumerable<Tag> tags = null) 
-          : base(id, strings, layout, costs, electricityConsumed, Computing.Zero, new int?(10), true, ImmutableArray<AnimationParams>.Empty, graphics, new int?(), false, true, new Upoints?(2.Upoints()), tags) { }
+          : base(id, strings, layout, costs, electricityConsumed, Computing.Zero, 10, true, ImmutableArray<AnimationParams>.Empty, graphics, null, false, true, 2.Upoints(), tags) { }
     }
 }
