@@ -247,13 +247,13 @@ namespace IndustrialExpansion.Data
             // This custom token defines "|0|" as a pillar-backed tile. The balancer layouts above
             // use "|1|" and never contain "|0|".
             CustomLayoutToken[] tokens = new CustomLayoutToken[]{
-                new CustomLayoutToken("|0|", (p, h) => new LayoutTokenSpec(0, h, LayoutTileConstraint.UsingPillar, new int?(), new int?(0), new int?(0)))
+                new CustomLayoutToken("|0|", (p, h) => new LayoutTokenSpec(0, h, LayoutTileConstraint.UsingPillar, null, 0, 0))
             };
             // Allowed heights run from 0 up to one below the maximum pillar height, which keeps
             // balancers within pillar-supported elevations.
-            ThicknessIRange heightSrc = new ThicknessIRange(0, TransportPillarProto.MAX_PILLAR_HEIGHT.Value - 1);
+            ThicknessIRange heightRange = new ThicknessIRange(0, TransportPillarProto.MAX_PILLAR_HEIGHT.Value - 1);
 
-            var layoutParams = new EntityLayoutParams(null, tokens, true, heightConstraint: heightSrc);
+            var layoutParams = new EntityLayoutParams(null, tokens, true, heightConstraint: heightRange);
 
             // The template arrays are shared across all families and must not be modified, so a
             // new array is built for each call.
@@ -268,14 +268,14 @@ namespace IndustrialExpansion.Data
                 costs.MapToEntityCosts(registrator),
                 energyCost,
                 true,
-                new Mafi.Core.Entities.Static.Layout.LayoutEntityProto.Gfx(prefabPath, default(RelTile3f),
+                new LayoutEntityProto.Gfx(prefabPath, default(RelTile3f),
                 iconPath, ColorRgba.White, true, null,
                 toolbarCategories, true, false, null, null, default(ImmutableArray<string>), null, 5));
             db.Add(zipper);
             Log.Info("[IndustrialExpansion] LogisticsData: "+id.Value);
         }
 
-        internal static string[] SetPortChar(char PortChar, string[] rows)
+        internal static string[] SetPortChar(char portChar, string[] rows)
         {
             // Writing into a new array leaves the shared static layout templates unchanged for
             // later calls.
@@ -284,7 +284,7 @@ namespace IndustrialExpansion.Data
             for (int i = 0; i < rows.Length; i++)
             {
                 // Every '?' in a row is replaced, so '?' can be used only as the port placeholder.
-                rowsOut[i] = rows[i].Replace('?', PortChar);
+                rowsOut[i] = rows[i].Replace('?', portChar);
             }
             return rowsOut;
         }
