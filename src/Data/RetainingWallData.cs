@@ -30,8 +30,8 @@ namespace IndustrialExpansion.Data
         private void RegisterRetainingWallMedium(ProtoRegistrator registrator)
         {
             var protosDb = registrator.PrototypesDb;
-            var retainingWalltier1 = protosDb.GetOrThrow<RetainingWallProto>(Ids.Buildings.RetainingWallStraight1);
-            var retainingWalltier2 = protosDb.GetOrThrow<RetainingWallProto>(Ids.Buildings.RetainingWallStraight4);
+            var retainingWallStraight1 = protosDb.GetOrThrow<RetainingWallProto>(Ids.Buildings.RetainingWallStraight1);
+            var retainingWallStraight4 = protosDb.GetOrThrow<RetainingWallProto>(Ids.Buildings.RetainingWallStraight4);
             var toolbarCategories = registrator.GetCategoriesProtos(new Proto.ID[] { IdsCore.ToolbarCategories.Terraforming });
 
             var translationDescriptionStr = Loc.Str1(
@@ -56,7 +56,7 @@ namespace IndustrialExpansion.Data
             // The medium wall reuses the cost template of the base game's second retaining wall.
             var costs = Mafi.Base.Costs.Buildings.RetainingWall2.MapToEntityCosts(registrator);
 
-            RetainingWallProto retainingWallMEdium = protosDb.Add(new RetainingWallProto(ModIds.Buildings.RetainingWallMedium,
+            RetainingWallProto retainingWallMedium = protosDb.Add(new RetainingWallProto(ModIds.Buildings.RetainingWallMedium,
                 Proto.CreateStrFromLocalized(ModIds.Buildings.RetainingWallMedium,
                 Loc.Str(
                     ModIds.Buildings.RetainingWallMedium.Value + "__name",
@@ -65,7 +65,7 @@ namespace IndustrialExpansion.Data
                 translationDescriptionFormatted),
             layout,
             costs,
-            new Mafi.Core.Entities.Static.Layout.LayoutEntityProto.Gfx(
+            new LayoutEntityProto.Gfx(
                 "Assets/Terrain/RetainingWall_4M/RetainingWall_4M.prefab",
                 iconPath: "Assets/Terrain/RetainingWall_4M/RetainingWall_4M.png",
                 showInBuildingsMenu: true,
@@ -73,8 +73,8 @@ namespace IndustrialExpansion.Data
 
             // These two links put the medium wall between the straight 1 and straight 4 walls in
             // the tier chain. Both walls must already be registered, or GetOrThrow above throws.
-            retainingWalltier1.SetNextTierIndirect(retainingWallMEdium, true);
-            retainingWallMEdium.SetNextTierIndirect(retainingWalltier2, true);
+            retainingWallStraight1.SetNextTierIndirect(retainingWallMedium, true);
+            retainingWallMedium.SetNextTierIndirect(retainingWallStraight4, true);
             Log.Info("[IndustrialExpansion] RetainingWallData: Retaining Wall Medium prototype registered");
         }
 
@@ -86,7 +86,7 @@ namespace IndustrialExpansion.Data
             IEntityLayoutParser layoutParser = registrator.LayoutParser;
             CustomLayoutToken[] tokens = new CustomLayoutToken[1]
             {
-              new CustomLayoutToken("(W)", (c, h) => new LayoutTokenSpec(-6, 1, LayoutTileConstraint.Ground | LayoutTileConstraint.Offshore, new int?(), new int?(-5), new int?(0)))
+              new CustomLayoutToken("(W)", (c, h) => new LayoutTokenSpec(-6, 1, LayoutTileConstraint.Ground | LayoutTileConstraint.Offshore, null, -5, 0))
             };
             // Only vertices marked '#' must be buildable, and all other vertices pass through
             // unchanged.
