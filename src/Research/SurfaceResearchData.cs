@@ -33,11 +33,11 @@ namespace IndustrialExpansion.Research {
           registrator.PrototypesDb.GetOrThrow<ResearchNodeProto>(Ids.Research.CustomSurfaces)
                  });
             state.AddSurfaceToUnlock(ModIds.TerrainMaterials.DarkConcrete);
-            ResearchNodeProto stateCost = state.BuildAndAdd();
+            state.BuildAndAdd();
 
             // The reinforced variant hangs off the rocket launch node rather than custom surfaces,
             // so it sits far right in the tree at grid (132, 18).
-            ResearchNodeProtoBuilder.State statereinforced = registrator.ResearchNodeProtoBuilder.Start(
+            ResearchNodeProtoBuilder.State stateReinforced = registrator.ResearchNodeProtoBuilder.Start(
                      "Darker to!",
                      ModIds.Research.Darkerto,
                      ResearchCosts.CustomSurfaces,
@@ -46,8 +46,8 @@ namespace IndustrialExpansion.Research {
                  {
           registrator.PrototypesDb.GetOrThrow<ResearchNodeProto>(Ids.Research.RocketAssemblyAndLaunch)
                  });
-            statereinforced.AddSurfaceToUnlock(ModIds.TerrainMaterials.DarkReinforcedConcrete);
-            ResearchNodeProto stateCostReinforced = statereinforced.BuildAndAdd();
+            stateReinforced.AddSurfaceToUnlock(ModIds.TerrainMaterials.DarkReinforcedConcrete);
+            stateReinforced.BuildAndAdd();
         }
     }
 
