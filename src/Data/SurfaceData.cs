@@ -30,7 +30,7 @@ namespace IndustrialExpansion.Data
         /// Must stay the same length and order as the albedo and normal arrays, since the texture
         /// spec pairs the three lists tile by tile.
         /// </summary>
-        private static readonly string[] VanillaConcreteSmoothmetal = {
+        private static readonly string[] VanillaConcreteSmoothMetalPaths = {
             "Assets/base/terrain/surfaces/concrete/concreteBlock1a-256-smoothmetal.png",
             "Assets/base/terrain/surfaces/concrete/concreteBlock1b-256-smoothmetal.png",
             "Assets/base/terrain/surfaces/concrete/concreteBlock1c-256-smoothmetal.png",
@@ -162,7 +162,7 @@ namespace IndustrialExpansion.Data
             TileSurfaceTextureSpec normalTileSpec = new TileSurfaceTextureSpec(
                 DarkConcreteAlbedoPaths.ToImmutableArray(),
                 VanillaConcreteNormalPaths.ToImmutableArray(),
-                VanillaConcreteSmoothmetal.ToImmutableArray(),
+                VanillaConcreteSmoothMetalPaths.ToImmutableArray(),
                 false);
 
             // No added color on terrain.
