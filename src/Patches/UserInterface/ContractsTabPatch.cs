@@ -16,7 +16,7 @@ using Mafi.Base;
 using Mafi.Unity.UiToolkit;
 
 namespace IndustrialExpansion.Patches.UserInterface {
-    [HarmonyPatch(typeof(Mafi.Unity.Ui.Trading.ContractsTab), MethodType.Constructor,
+    [HarmonyPatch(typeof(ContractsTab), MethodType.Constructor,
         new Type[]{
             typeof(UiContext), typeof(ContractsManager),
             typeof(SourceProductsAnalyzer), typeof(Mafi.Unity.Ui.MessagesWindow.Controller), typeof(Mafi.Unity.Ui.World.WorldMapWindow.Controller)
@@ -35,7 +35,7 @@ namespace IndustrialExpansion.Patches.UserInterface {
     }
 
     // Patch to ensure our dropdown has our ship size options
-    [HarmonyPatch(typeof(Mafi.Unity.UiToolkit.Library.Dropdown<int>), nameof(Dropdown<int>.SetOptions), new[] { typeof(int[]) })]
+    [HarmonyPatch(typeof(Dropdown<int>), nameof(Dropdown<int>.SetOptions), new[] { typeof(int[]) })]
     [HarmonyPatchCategory("ContractsTabPatch")]
     public static class DropdownSetOptionsPatch {
         [HarmonyPrefix]
@@ -95,8 +95,8 @@ namespace IndustrialExpansion.Patches.UserInterface {
         // Use reflection to obtain m_modulesCapacities (private) and then fetch the proper dictionary method at runtime.
         private static Quantity GetModuleCapacity(ContractsManager instance, ProductType productType, Quantity fallback) {
             try {
-                var tConcrete = typeof(ContractsManager);
-                var fi = tConcrete.GetField("m_modulesCapacities",
+                var managerType = typeof(ContractsManager);
+                var fi = managerType.GetField("m_modulesCapacities",
                                         System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                 if (fi == null) return fallback;
 
@@ -184,8 +184,8 @@ namespace IndustrialExpansion.Patches.UserInterface {
             // per contract. Any missing field, type or method makes this return without storing
             // anything.
             try {
-                var tConcrete = typeof(ContractsManager);
-                var cacheField = tConcrete.GetField("m_contractsEstimatesCache",
+                var managerType = typeof(ContractsManager);
+                var cacheField = managerType.GetField("m_contractsEstimatesCache",
                                       System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                 if (cacheField == null) return;
                 var cache = cacheField.GetValue(instance);
@@ -193,7 +193,7 @@ namespace IndustrialExpansion.Patches.UserInterface {
                 var cacheType = cache.GetType();
 
                 // Discover nested type ContractEstimateData (may be private)
-                var nested = tConcrete.GetNestedType("ContractEstimateData", System.Reflection.BindingFlags.NonPublic);
+                var nested = managerType.GetNestedType("ContractEstimateData", System.Reflection.BindingFlags.NonPublic);
                 if (nested == null) return;
 
                 // Create generic List<nested>
@@ -204,7 +204,7 @@ namespace IndustrialExpansion.Patches.UserInterface {
 
                 // prepare args
                 var args = new object[] { contract, null };
-                object? listObj;
+                object listObj;
                 // An existing list for the contract is reused. Otherwise a new list is created and
                 // added to the dictionary before the entry is appended.
                 if ((bool)tryGet.Invoke(cache, args) && args[1] != null) {
