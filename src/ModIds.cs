@@ -103,11 +103,11 @@ namespace IndustrialExpansion
             /// <summary>
             /// Typed as a cargo depot id so it can only be used where a depot proto id is expected.
             /// </summary>
-            public static readonly Mafi.Core.Buildings.Cargo.CargoDepotProto.ID CargoDepotT5 = new Mafi.Core.Buildings.Cargo.CargoDepotProto.ID(nameof(CargoDepotT5));
+            public static readonly CargoDepotProto.ID CargoDepotT5 = new CargoDepotProto.ID(nameof(CargoDepotT5));
             /// <summary>
             /// Renaming this field changes its id string.
             /// </summary>
-            public static readonly Mafi.Core.Buildings.Cargo.CargoDepotProto.ID CargoDepotT6 = new Mafi.Core.Buildings.Cargo.CargoDepotProto.ID(nameof(CargoDepotT6));
+            public static readonly CargoDepotProto.ID CargoDepotT6 = new CargoDepotProto.ID(nameof(CargoDepotT6));
             /// <summary>
             /// Renaming this field changes its id string.
             /// </summary>

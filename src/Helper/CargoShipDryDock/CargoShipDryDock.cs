@@ -20,7 +20,6 @@ using Mafi.Serialization;
 using System;
 using System.Collections.Generic;
 using Mafi.Core.Game;
-using Object = System.Object;
 
 namespace IndustrialExpansion.Helper.CargoShipDryDock {
     /// <summary>
