@@ -87,8 +87,7 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
         }
 
         public static CargoShipDryDockManager Deserialize(BlobReader reader) {
-            CargoShipDryDockManager result;
-            if (reader.TryStartClassDeserialization<CargoShipDryDockManager>(out result, null, null, false))
+            if (reader.TryStartClassDeserialization<CargoShipDryDockManager>(out CargoShipDryDockManager result, null, null, false))
                 reader.EnqueueDataDeserialization(result, CargoShipDryDockManager.s_deserializeDataDelayedAction, null);
     
             return result;
@@ -114,13 +113,10 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
         /// product gets None.
         /// </summary>
         public Option<IProductBuffer> GetBuffer(ProductProto product, Option<IEntity> entity) {
-            Option<IProductBuffer> result;
             if (product == this.m_cargoShip) {
-                result = this.m_cargoShipBuffer;
-            } else {
-                result = Option<IProductBuffer>.None;
+                return this.m_cargoShipBuffer;
             }
-            return result;
+            return Option<IProductBuffer>.None;
         }
     }
     
@@ -159,8 +155,7 @@ namespace IndustrialExpansion.Helper.CargoShipDryDock {
         }
 
         public static CargoShipDryDock Deserialize(BlobReader reader) {
-            CargoShipDryDock result;
-            if (reader.TryStartClassDeserialization<CargoShipDryDock>(out result, null, null, false))
+            if (reader.TryStartClassDeserialization<CargoShipDryDock>(out CargoShipDryDock result, null, null, false))
                 reader.EnqueueDataDeserialization(result, CargoShipDryDock.s_deserializeDataDelayedAction, null);
             return result;
         }
