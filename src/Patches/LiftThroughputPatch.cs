@@ -22,9 +22,8 @@ namespace IndustrialExpansion.Patches {
             ref Duration ___m_delay) {
             // A lift runs at the speed of its slowest connected port, so this takes the minimum
             // over connected ports only.
-            var ports = __instance.Ports;
             var newMaxThroughput = PartialQuantity.MaxValue;
-            foreach (var port in ports) {
+            foreach (var port in __instance.Ports) {
                 if (port.IsConnected) {
                     newMaxThroughput = newMaxThroughput.Min(port.GetMaxThroughputPerTick());
                 }

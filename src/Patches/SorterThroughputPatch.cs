@@ -18,9 +18,8 @@ namespace IndustrialExpansion.Patches {
             ref Duration ___m_delay) {
             // Unlike the lift, a sorter follows its fastest connected port (Max). With nothing
             // connected the value stays zero, which gives MAX_DELAY.
-            var ports = __instance.Ports;
             var newMaxThroughput = PartialQuantity.Zero;
-            foreach (var port in ports) {
+            foreach (var port in __instance.Ports) {
                 if (port.IsConnected) {
                     newMaxThroughput = newMaxThroughput.Max(port.GetMaxThroughputPerTick());
                 }

@@ -143,13 +143,11 @@ namespace IndustrialExpansion.Patches.UserInterface {
 
             while (remainingModules > 0) {
                 remainingModules--;
-                Quantity quantity = instance.GetToBuy(contract);
+                Quantity toBuy = instance.GetToBuy(contract);
                 Assert.That(contract.QuantityToPayWith.Value).IsNotZero();
                 // Debt = perExportModule × toBuy / QuantityToPayWith. For example, 1000 × 10 / 20
                 // = 500, so a 1000 import module covers two export modules.
-                Quantity toSell = new Quantity((perExportModule.Value * quantity.Value) / contract.QuantityToPayWith.Value);
-
-                Quantity debt = toSell;
+                Quantity debt = new Quantity((perExportModule.Value * toBuy.Value) / contract.QuantityToPayWith.Value);
                 // When no modules remain and surplus is empty, the rest of the debt is dropped.
                 // With the 500 example and 10 modules this ends with 3 import and 7 export
                 // modules.
